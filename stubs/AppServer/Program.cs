@@ -1,6 +1,9 @@
 // Stand-in for the application server: starts the WCF host that KNmHeasi connects to.
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.Threading;
 using KNmHeasiBD.ServiceReference;
@@ -9,6 +12,8 @@ namespace AppServer
 {
     public static class Program
     {
+        private const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Instance;
+
         public static string User;
         public static string Password;
         public static string Database;
@@ -33,8 +38,22 @@ namespace AppServer
                 operation.Behaviors.Add(new ObjectArrayFormatter());
             }
             host.Open();
+
+            // Mono's net.tcp listener loses a new connection that it accepts while a closed session
+            // is still in its accepted_channels: it asks that session's socket for its remote end,
+            // which throws. Nothing else needs that list, so the listener gets one that keeps none.
+            object listener = host.ChannelDispatchers[0].Listener;
+            listener = listener.GetType().GetField("inner_listener", Hidden).GetValue(listener);
+            listener.GetType().GetField("accepted_channels", Hidden).SetValue(listener, new NoChannels());
             Console.WriteLine("AppServer listening on " + address);
             Thread.Sleep(Timeout.Infinite);
+        }
+
+        private class NoChannels : SynchronizedCollection<IDuplexSessionChannel>
+        {
+            protected override void InsertItem(int index, IDuplexSessionChannel item)
+            {
+            }
         }
     }
 }

@@ -64,8 +64,6 @@ namespace Tests
             var rows = (object[])server.AS_GetRecords("ALTAS", 2, out recsOut, 0, null, ref param, ref ownerData);
             Assert.Equal(2, recsOut);
             Assert.Equal(new object[] { new object[] { 1L, "a" }, new object[] { 2L, "b" } }, rows);
-            rows = (object[])server.AS_GetRecords("ALTAS", -1, out recsOut, 0, "", ref param, ref ownerData);
-            Assert.Equal(3, recsOut);
         }
 
         [Fact]

@@ -50,6 +50,11 @@ namespace AppServer
             return "\"" + providerName.Replace("\"", "\"\"") + "\"";
         }
 
+        private static object[] RowsById(string providerName, object rowid)
+        {
+            return Sql("SELECT * FROM " + Table(providerName) + " WHERE rowid = @p0", new[] { rowid });
+        }
+
         private void CheckLogin()
         {
             if (!loggedIn)
@@ -114,13 +119,13 @@ namespace AppServer
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
             CheckLogin();
-            return Sql("SELECT * FROM " + Table(ProviderName) + " WHERE rowid = @p0", new[] { Row }).FirstOrDefault();
+            return RowsById(ProviderName, Row).FirstOrDefault();
         }
 
         public object AS_DataRequest(string ProviderName, object[] Data)
         {
             CheckLogin();
-            return Data.SelectMany(id => Sql("SELECT * FROM " + Table(ProviderName) + " WHERE rowid = @p0", new[] { id })).ToArray();
+            return Data.SelectMany(id => RowsById(ProviderName, id)).ToArray();
         }
 
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)

@@ -57,7 +57,7 @@ namespace KNmHeasiBD
             // This replays the login with the last p_data_in that ProgramLogin stored. Only a
             // result of 1 counts as a failure here. ProgramLogin returns 0 when it catches a
             // CommunicationException or TimeoutException, so in that case no exception is thrown
-            // here and the caller goes on to its retry.
+            // here and the caller goes on to its retry or its report.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -66,12 +66,17 @@ namespace KNmHeasiBD
 
         /// <summary>
         /// This must be called before any other member, because com stays null until then. It
-        /// records valueA and valueB for later re-logins and then builds a new channel.
+        /// records valueA and valueB for later re-logins, aborts the previous channel and then
+        /// builds a new one.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             var factory = new ServiceWrapper<IAppServerService>(valueA, valueB);
             com = factory.Channel;
         }
@@ -86,8 +91,8 @@ namespace KNmHeasiBD
         /// </summary>
         public void Dispose()
         {
-            // Abort is used on a faulted channel because Close on a faulted WCF channel throws
-            // instead of closing.
+            // Abort is used on a faulted channel, and on one whose Close fails, because Close on
+            // a faulted or dropped WCF channel throws instead of closing.
             if (this.com != null)
             {
                 if (((IClientChannel)this.com).State == CommunicationState.Faulted)
@@ -96,7 +101,18 @@ namespace KNmHeasiBD
                 }
                 else
                 {
-                    ((IClientChannel)this.com).Close();
+                    try
+                    {
+                        ((IClientChannel)this.com).Close();
+                    }
+                    catch (CommunicationException)
+                    {
+                        ((IClientChannel)this.com).Abort();
+                    }
+                    catch (TimeoutException)
+                    {
+                        ((IClientChannel)this.com).Abort();
+                    }
                 }
             }
         }
@@ -138,14 +154,13 @@ namespace KNmHeasiBD
                 object redult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return redult == null ? DBNull.Value : redult;
             }
-            catch (TimeoutException)
+            catch (TimeoutException te)
             {
-                // In this method a timeout is also treated as a dropped session: the client logs
-                // in again and retries once. AS_DataRequest, AS_GetProviderNames, AS_GetParams and
-                // AS_RowRequest report a timeout with Message and do not retry.
+                // The client logs in again, but does not resend the delta: the server may already
+                // have applied it. Like AS_DataRequest, AS_GetProviderNames, AS_GetParams and
+                // AS_RowRequest, it reports the timeout with Message.
                 InicializaServer();
-                object redult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return redult == null ? DBNull.Value : redult;
+                throw new COMException(te.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -636,8 +651,8 @@ namespace KNmHeasiBD
         }
 
         /// <summary>
-        /// This is the only IKNmHeasi member that logs in again and retries, on both a channel
-        /// failure and a timeout.
+        /// This is the only IKNmHeasi member that logs in again and retries after a channel
+        /// failure. After a timeout it logs in again but does not retry.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -665,16 +680,12 @@ namespace KNmHeasiBD
                 pDataOUT = arrOUT;
                 return resultado;
             }
-            catch (TimeoutException)
+            catch (TimeoutException te)
             {
-                // The timeout path retries exactly as the CommunicationException path does. A
-                // second failure propagates without the COMException wrapping.
+                // The client logs in again, but does not run the statement again: the server may
+                // already have run it.
                 InicializaServer();
-                object[] arrIN = (object[])pDataIN;
-                object[] arrOUT;
-                int resultado = com.EjecutarSQL(arrIN, out arrOUT, out pStError);
-                pDataOUT = arrOUT;
-                return resultado;
+                throw new COMException(te.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

@@ -8,8 +8,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// A session dropped by a restart of the stand-in: the calls that log in again and retry, and
-    /// those that report it.
+    /// A session dropped by a restart of the stand-in, or a call that times out: the calls that
+    /// log in again and retry, and those that report it.
     /// </summary>
     public class DropTests
     {

@@ -135,10 +135,10 @@ namespace KNmHeasiBD
             // is not a CommunicationException, so it needs its own catch.
             try
             {
-                object redult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null reply becomes DBNull.Value, so the COM caller receives a null variant
                 // instead of an empty one.
-                return redult == null ? DBNull.Value : redult ;
+                return result == null ? DBNull.Value : result;
             }
             catch (FaultException fault)
             {
@@ -151,8 +151,8 @@ namespace KNmHeasiBD
                 // This is the only retry, and it runs inside the catch block. An exception here is
                 // not caught by the later catch clauses of the same try. It reaches the caller as
                 // is, not wrapped in a COMException.
-                object redult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return redult == null ? DBNull.Value : redult;
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return result == null ? DBNull.Value : result;
             }
             catch (TimeoutException te)
             {

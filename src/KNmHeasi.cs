@@ -257,8 +257,7 @@ namespace KNmHeasiBD
             }
             try
             {
-                object result = com.AS_DataRequest(ProviderName, objConvParams);
-                return result;
+                return com.AS_DataRequest(ProviderName, objConvParams);
             }
             catch (FaultException fault)
             {
@@ -267,8 +266,7 @@ namespace KNmHeasiBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object result = com.AS_DataRequest(ProviderName, objConvParams);
-                return result;
+                return com.AS_DataRequest(ProviderName, objConvParams);
             }
             catch (TimeoutException te)
             {
@@ -289,8 +287,7 @@ namespace KNmHeasiBD
         {
             try
             {
-                object result = com.AS_GetProviderNames();
-                return result;
+                return com.AS_GetProviderNames();
             }
             catch (FaultException fault)
             {
@@ -299,8 +296,7 @@ namespace KNmHeasiBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object result = com.AS_GetProviderNames();
-                return result;
+                return com.AS_GetProviderNames();
             }
             catch (TimeoutException te)
             {
@@ -321,8 +317,7 @@ namespace KNmHeasiBD
         {
             try
             {
-                object result = com.AS_GetParams(ProviderName, ref OwnerData);
-                return result;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException fault)
             {
@@ -331,8 +326,7 @@ namespace KNmHeasiBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object result = com.AS_GetParams(ProviderName, ref OwnerData);
-                return result;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException te)
             {
@@ -355,8 +349,7 @@ namespace KNmHeasiBD
         {
             try
             {
-                object result = com.AS_RowRequest(ProviderName, Row, RequestType, ref  OwnerData);
-                return result;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException fault)
             {
@@ -366,8 +359,7 @@ namespace KNmHeasiBD
             {
                 // error del server inactivo, reinicializar
                 InicializaServer();
-                object result = com.AS_RowRequest(ProviderName, Row, RequestType, ref  OwnerData);
-                return result;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException te)
             {
@@ -600,8 +592,7 @@ namespace KNmHeasiBD
             try
             {
                 object[] arrConexion = (object[])pDataIN;
-                int resultado = com.GenerarRMT(arrConexion);
-                return resultado;
+                return com.GenerarRMT(arrConexion);
             }
             catch (FaultException fault)
             {

@@ -189,7 +189,7 @@ namespace KNmHeasiBD
 
             object[] objConvParams;
 
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 objConvParams = (object[])Params;
             }

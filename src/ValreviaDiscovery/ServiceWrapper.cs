@@ -8,15 +8,15 @@ namespace ValreviaDiscovery
     public class ServiceWrapper<T>
     {
         /// <summary>
-        /// The channel to net.tcp://valueA:valueB/, where valueA is the server's host name or
-        /// address and valueB its TCP port.
+        /// The channel to net.tcp://host:port/, where host is the server's host name or address
+        /// and port its TCP port.
         /// </summary>
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             var binding = new NetTcpBinding(SecurityMode.None);
-            var factory = new ChannelFactory<T>(binding, new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/"));
+            var factory = new ChannelFactory<T>(binding, new EndpointAddress("net.tcp://" + host + ":" + port + "/"));
             Channel = factory.CreateChannel();
         }
     }

@@ -25,12 +25,12 @@ namespace KNmHeasiBD
         private object g_data_out;
         private string g_Txterror;
         /// <summary>
-        /// g_valueA and g_valueB keep the arguments of the last Set_Appserver call, so
+        /// g_host and g_port keep the server's host and port from the last Set_Appserver call, so
         /// InicializaServer can build a new channel to the same endpoint without asking the COM
         /// caller again.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// Mensaje de error cuando el servidor se reinicia por permanececer inactivo 
@@ -53,7 +53,7 @@ namespace KNmHeasiBD
             // The order matters. The contract is SessionMode.Required, so a new channel opens a
             // new server session with no login yet. ProgramLogin must run on that new channel
             // before the failed call is retried.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // This replays the login with the last p_data_in that ProgramLogin stored. Only a
             // result of 1 counts as a failure here. ProgramLogin returns 0 when it catches a
             // CommunicationException or TimeoutException, so in that case no exception is thrown
@@ -71,8 +71,8 @@ namespace KNmHeasiBD
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
